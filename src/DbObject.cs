@@ -446,7 +446,7 @@ namespace MiveZa.DbObjects
     /// </summary>
     public class Column : DbObject
     {
-        private const string RegexDefValue = @"\((.+)\)";
+        private const string RegexDefValue = @"^\(((?>'[^']*'|[^()']+|\((?<open>)|\)(?<-open>))+(?(open)(?!)))\)$";
 
         int no;
         string columnType;
@@ -509,10 +509,10 @@ namespace MiveZa.DbObjects
         }
 
         /// <summary>
-        /// Strips one outer pair of parentheses per pass until no "(...)" remains; the greedy match
-        /// takes the first '(' to the last ')', e.g. "((0))" becomes "(0)" then "0", and "('abc')"
-        /// becomes "'abc'". A value with no parentheses is kept as is; a null value makes
-        /// Regex.IsMatch throw.
+        /// Strips one outer pair of parentheses per pass while such a pair, balanced and outside quotes,
+        /// wraps the whole value, e.g. "((0))" becomes "(0)" then "0", "('abc')" becomes "'abc'" and
+        /// "(getdate())" becomes "getdate()". A value that is not wrapped so is kept as is; a null
+        /// value makes Regex.IsMatch throw.
         /// </summary>
         private string formatDefaultValue( string value )
         {

@@ -81,6 +81,12 @@ namespace MiveZa.DbObjects.Tests
 
             column.DefaultValue = "getdate";
             Assert.Equal("getdate", column.DefaultValue);
+
+            column.DefaultValue = "(dateadd(day,(1),getdate()))";
+            Assert.Equal("dateadd(day,(1),getdate())", column.DefaultValue);
+
+            column.DefaultValue = "((1)+(2))";
+            Assert.Equal("(1)+(2)", column.DefaultValue);
         }
 
         [Fact]
