@@ -648,12 +648,12 @@ namespace MiveZa.DbObjects
         /// </summary>
         public static SpParameter Convert(T parm)
         { 
-            SpParameter spParmeter = new SpParameter(); 
-            spParmeter.Name = parm.ParameterName;
-            spParmeter.Size = parm.Size;
-            spParmeter.Nullable = parm.IsNullable;
-            spParmeter.Direction = parm.Direction;
-            return spParmeter;
+            SpParameter spParameter = new SpParameter(); 
+            spParameter.Name = parm.ParameterName;
+            spParameter.Size = parm.Size;
+            spParameter.Nullable = parm.IsNullable;
+            spParameter.Direction = parm.Direction;
+            return spParameter;
         }
     }
 
